@@ -1,0 +1,8 @@
+namespace Orienteering.Standard
+{
+
+    public enum ResultType
+    {
+        Disq, Ok, None
+    }
+}
