@@ -130,9 +130,9 @@ namespace Orienteering.GUI
 				code = Standard.Code(window1, "Zadajte číslo štartu");
 				comp.DrawStage.AddObject(new Start(x,y,code,comp.DrawStage),dataBase);
 				OnExposed(null,null);
-			    } catch(Standard.AlreadyExists){
+			    } catch(Orienteering.Standard.AlreadyExists){
 				Standard.Error("Štart č. "+code.ToString()+" už existuje");
-			    } catch (Standard.None){
+			    } catch (Orienteering.Standard.None){
 			    }
 			}
 			if (Config.Mode==Config.GUIMode.Control){
@@ -140,9 +140,9 @@ namespace Orienteering.GUI
 				code = Standard.Code(window1, "Zadajte číslo kontroly");
 				comp.DrawStage.AddObject(new Control(x,y,code,comp.DrawStage),dataBase);
 				OnExposed(null,null);
-			    } catch(Standard.AlreadyExists){
+			    } catch(Orienteering.Standard.AlreadyExists){
 				Standard.Error("Kontrola č. "+code.ToString()+" už existuje");
-			    } catch (Standard.None){
+			    } catch (Orienteering.Standard.None){
 			    }
 			}
 			if (Config.Mode==Config.GUIMode.Finish){
@@ -150,9 +150,9 @@ namespace Orienteering.GUI
 				code = Standard.Code(window1, "Zadajte číslo cieľa");
 				comp.DrawStage.AddObject(new Finish(x,y,code,comp.DrawStage),dataBase);
 				OnExposed(null,null);
-			    } catch(Standard.AlreadyExists){
+			    } catch(Orienteering.Standard.AlreadyExists){
 				Standard.Error("Cieľ č. "+code.ToString()+" už existuje");
-			    } catch (Standard.None){
+			    } catch (Orienteering.Standard.None){
 			    }
 			}
 			Config.Mode=Config.GUIMode.None;
@@ -222,7 +222,7 @@ namespace Orienteering.GUI
 				this.comp = new Competition(comp);
 				dataBase = new DataBase(pom);
 				this.comp.DrawStage = this.comp.Stage(1,dataBase);
-			}catch(Standard.None){
+			}catch(Orienteering.Standard.None){
 			}
 		}
 		void OnStageActivate(object o, EventArgs args)
@@ -231,8 +231,8 @@ namespace Orienteering.GUI
 				int code = Standard.Code(window1, "Zadajte číslo etapy, ktorá sa má zobrazovať");
 				comp.DrawStage = comp.Stage(code,dataBase);
 				OnExposed(null,null);
-			}catch(Standard.None){
-			}catch(Standard.DoesntExist){
+			}catch(Orienteering.Standard.None){
+			}catch(Orienteering.Standard.DoesntExist){
 				Standard.Error("Taká etapa neexistuje");
 			}
 		}
@@ -290,8 +290,8 @@ namespace Orienteering.GUI
 				name = Standard.Name(window1, "Zadajte názov novej trate");
 				comp.DrawStage.Course(name,dataBase);
 				Standard.Error("Trať "+name+" už existuje");
-			} catch(Standard.None){
-			} catch(Standard.DoesntExist){
+			} catch(Orienteering.Standard.None){
+			} catch(Orienteering.Standard.DoesntExist){
 				Orienteering.Competition.Course course = new Orienteering.Competition.Course(name,comp.DrawStage.data);
 				starts = comp.DrawStage.data.Starts(dataBase.data);
 				finishes = comp.DrawStage.data.Finishes(dataBase.data);
@@ -461,9 +461,9 @@ namespace Orienteering.GUI
         		dialog.ShowAll();
 			if (dialog.Run() == (int) ResponseType.Ok){
 				Orienteering.Competition.Result r = comp.DrawStage.data.Result(name.ActiveText,dataBase.data);
-				if (resType.Active==0){r.ResultType = Standard.ResultType.Disq;}
+				if (resType.Active==0){r.ResultType = Orienteering.Standard.ResultType.Disq;}
 				if (resType.Active==1){
-					r.ResultType = Standard.ResultType.Ok;
+					r.ResultType = Orienteering.Standard.ResultType.Ok;
 					r.Finish = comp.DrawStage.data.StartTime.AddMinutes(Convert.ToInt32(((Entry)res[1]).Text)).AddSeconds(Convert.ToInt32(((Entry)res[2]).Text));
 				}
 				r.Save(dataBase.data);

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Gtk;
-using Standard;
+using Orienteering.Standard;
 using Orienteering.Competition;
 
 namespace Orienteering.GUI {

@@ -120,6 +120,24 @@ namespace Orienteering.GUI {
         }
 
         public Start(Orienteering.Competition.Start data):base(data) {}
+
+        public override void Draw(Graphics gr, double pos){
+            PointF[] corners = new PointF[3];
+            for (int i = 0; i < 3; i++){
+                double ang = pos + i*2*Math.PI/3;
+                corners[i] = new PointF((float)(X + Config.Start*Math.Sin(ang)),(float)(Y + Config.Start*Math.Cos(ang)));
+            }
+            gr.DrawPolygon(Config.Pen,corners);
+        }
+
+        public override void Draw(Cairo.Context gr, double pos) {
+            gr.MoveTo(X + Config.Start*Math.Sin(pos),Y + Config.Start*Math.Cos(pos));
+            for (int i = 1; i < 3; i++){
+                double ang = pos + i*2*Math.PI/3;
+                gr.LineTo(X + Config.Start*Math.Sin(ang),Y + Config.Start*Math.Cos(ang));
+            }
+            gr.ClosePath();
+        }
     }
 
     public class Finish : Object {

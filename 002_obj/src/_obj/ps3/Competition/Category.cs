@@ -179,7 +179,7 @@ namespace Orienteering.Competition
 			System.Collections.Generic.List<FinishComp> list = new System.Collections.Generic.List<FinishComp>();
 			foreach (Result item in Results(dataBase))
 			{
-				if (item.ResultType == Orienteering.Standard.ResultType.OK)
+				if (item.ResultType == Orienteering.Standard.ResultType.Ok)
 				{
 					list.Add(new FinishComp(item));
 				}
@@ -191,7 +191,7 @@ namespace Orienteering.Competition
 			}
 			foreach (Result item2 in Results(dataBase))
 			{
-				if (item2.ResultType == Orienteering.Standard.ResultType.Not_competed)
+				if (item2.ResultType == Orienteering.Standard.ResultType.Disq)
 				{
 					xmlNode.AppendChild(item2.ResultXml(xml, -1));
 				}

@@ -43,6 +43,7 @@ namespace Orienteering.Competition
 					Country = item.Value;
 				}
 			}
+			Save(dataBase);
 			foreach (System.Xml.XmlNode childNode in xml.ChildNodes)
 			{
 				if (childNode.Name == "runner")
