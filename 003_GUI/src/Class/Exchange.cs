@@ -332,8 +332,9 @@ namespace Orienteering.GUI {
       ent.VBox.Add(text);
       ent.ShowAll();
       if (ent.Run()==(int)Gtk.ResponseType.Ok) {
+        string rv = text.Text;
         ent.Destroy();
-        return text.Text;
+        return rv;
       } else {
         ent.Destroy();
         throw new Orienteering.Standard.None();
