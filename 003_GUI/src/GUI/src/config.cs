@@ -69,37 +69,37 @@ namespace Orienteering.GUI {
         }
 
         public static double LineWidth{
-            get { return dpi * lineWidth; }
+            get { return dpi * lineWidth / 10000; }
             set { lineWidth = value; }
         }
 
         public static double Radius {
-            get { return dpi * radius; }
+            get { return dpi * radius / 10000; }
             set { radius = value; }
         }
 
         public static double NumberOffset{
-            get { return dpi * numberOffset; }
+            get { return dpi * numberOffset / 10000; }
             set { numberOffset = value; }
         }
 
         public static double Offset {
-            get { return dpi * offset; }
+            get { return dpi * offset / 10000; }
             set { offset = value; }
         }
 
         public static double Start {
-            get { return dpi * start; }
+            get { return dpi * start / 10000; }
             set { start = value; }
         }
 
         public static double FinishRadius {
-            get { return dpi * finishRadius; }
+            get { return dpi * finishRadius / 10000; }
             set { finishRadius = value; }
         }
 
         public static double FontSize {
-            get { return dpi * fontSize; }
+            get { return dpi * fontSize / 72; }
             set { fontSize = value; }
         }
 

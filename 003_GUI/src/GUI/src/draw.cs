@@ -274,6 +274,15 @@ namespace Orienteering.GUI {
             case ExportFormat.PNG:
                 surface = new Cairo.ImageSurface(Cairo.Format.Argb32,w,h);
                 break;
+            case ExportFormat.PS:
+                surface = new Cairo.PSSurface(path,w,h);
+                break;
+            case ExportFormat.PDF:
+                surface = new Cairo.PdfSurface(path,w,h);
+                break;
+            case ExportFormat.SVG:
+                surface = new Cairo.SvgSurface(path,w,h);
+                break;
             }
             Cairo.Context gr = new Cairo.Context(surface);
             Draw(gr);
