@@ -99,6 +99,29 @@ public class CompetitionTests
     }
 
     [Fact]
+    public void DeletedRunnerAndCategoryLeaveWithTheirResults()
+    {
+        bea.Delete(db);
+        Assert.Equal(new[] { "Anna", "Cyril" }, club.Runners(db).Select(r => r.Name));
+        Assert.Empty(bea.Results(db));
+        Assert.Equal(2, h21.Results(db).Count);
+
+        h21.Delete(db);
+        Assert.Equal(new[] { "D21" }, stage1.Categories(db).Select(c => c.Name));
+        Assert.Empty(anna.Results(db));
+
+        string path = Path.GetTempFileName();
+        comp.Save(path, db);
+        DataBase opened = new DataBase();
+        Competition back = Competition.Open(path, opened);
+        File.Delete(path);
+        Assert.Equal(new[] { "D21" }, back.Stage(1, opened).Categories(opened).Select(c => c.Name));
+        Runner[] runners = back.Clubs(opened).Single().Runners(opened).ToArray();
+        Assert.Equal(new[] { "Anna", "Cyril" }, runners.Select(r => r.Name));
+        Assert.Empty(runners.SelectMany(r => r.Results(opened)));
+    }
+
+    [Fact]
     public void DrawTimesGivesEachRunnerItsOwnStart()
     {
         h21.DrawTimes(db);

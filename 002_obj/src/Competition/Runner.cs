@@ -70,6 +70,11 @@ namespace Orienteering.Competition
             data.Save(dataBase.data);
         }
 
+        public void Delete(DataBase dataBase)
+        {
+            data.Delete(dataBase.data);
+        }
+
         public List<Result> Results(DataBase dataBase)
         {
             List<Result> result = new List<Result>();

@@ -33,6 +33,12 @@ namespace Orienteering.Data
             DataBase.Join(dataBase.Categories, this);
         }
 
+        public void Delete(DataBase dataBase)
+        {
+            dataBase.Results.RemoveAll(result => result.Category == this);
+            dataBase.Categories.Remove(this);
+        }
+
         public List<Result> Results(DataBase dataBase)
         {
             return dataBase.Results.Where(result => result.Category == this).ToList();

@@ -21,6 +21,12 @@ namespace Orienteering.Data
             DataBase.Join(dataBase.Runners, this);
         }
 
+        public void Delete(DataBase dataBase)
+        {
+            dataBase.Results.RemoveAll(result => result.Runner == this);
+            dataBase.Runners.Remove(this);
+        }
+
         public List<Result> Results(DataBase dataBase)
         {
             return dataBase.Results.Where(result => result.Runner == this).ToList();

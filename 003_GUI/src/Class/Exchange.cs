@@ -96,8 +96,8 @@ namespace Orienteering.GUI {
 
     public Gtk.ComboBox Finishes(DataBase dataBase) {
       Gtk.ComboBox comb = Gtk.ComboBox.NewText();
-      List<Compet.Start> finishes = data.Starts(dataBase.data);
-      foreach (Compet.Start start in finishes) 
+      List<Compet.Finish> finishes = data.Finishes(dataBase.data);
+      foreach (Compet.Finish start in finishes) 
         comb.AppendText(start.Number.ToString());
       return comb;      
     }
@@ -212,6 +212,7 @@ namespace Orienteering.GUI {
       Gtk.Button add = new Gtk.Button("Pridať kategóriu");
       Gtk.Button rem = new Gtk.Button("Zmazať kategóriu");
       add.Clicked += new EventHandler(AddCategory);
+      rem.Clicked += new EventHandler(RemoveCategory);
       droves.Add(add);
       droves.Add(rem);
 
@@ -224,6 +225,14 @@ namespace Orienteering.GUI {
 
     void AddCategory(object o, EventArgs args) {
       CategoryListStore.AppendValues(new Compet.Category("",courses[0],db.data));
+    }
+
+    void RemoveCategory(object o, EventArgs args) {
+      Gtk.TreeIter iter;
+      if (tree.Selection.GetSelected(out iter)) {
+        ((Compet.Category)CategoryListStore.GetValue(iter, 0)).Delete(db.data);
+        CategoryListStore.Remove(ref iter);
+      }
     }
 
     void RenderCatName(Gtk.TreeViewColumn column, Gtk.CellRenderer cell,

@@ -156,6 +156,7 @@ namespace Orienteering.GUI {
                         menu.Append(edit);
                         if (typ == 1){
                             MenuItem delete = new MenuItem("Zmazať");
+                            delete.Activated += new EventHandler(Delete);
                             menu.Append(delete);
                             Gtk.MenuItem stages = new MenuItem("Etapy");
                             stages.Activated += new EventHandler(StagesActivated);
@@ -175,6 +176,11 @@ namespace Orienteering.GUI {
 
             private void AddRunner (object o , EventArgs args){
                 competition.RunnersTreeStore.AppendValues(tmpIter,new Orienteering.Competition.Runner(club));
+            }
+
+            private void Delete (object o, EventArgs args){
+                runner.Delete(competition.db.data);
+                competition.RunnersTreeStore.Remove(ref tmpIter);
             }
 
             private void StagesActivated(object o, EventArgs args){

@@ -130,6 +130,11 @@ namespace Orienteering.Competition
 			data.Save(dataBase.data);
 		}
 
+		public void Delete(DataBase dataBase)
+		{
+			data.Delete(dataBase.data);
+		}
+
 		public System.Xml.XmlNode Xml(System.Xml.XmlDocument xml)
 		{
 			System.Xml.XmlNode xmlNode = xml.CreateNode("element", "category", "");
