@@ -58,7 +58,7 @@ namespace Orienteering.GUI {
     }
 
     public void Draw(Draw.Graphics gr, DataBase dataBase) {
-      if (Config.DrawMap) gr.DrawImage(map,0,0);
+      if (Config.DrawMap && map!=null) gr.DrawImage(map,0,0);
       else gr.Clear(System.Drawing.Color.White);
       Dictionary<int,bool> drawn = new Dictionary<int,bool>();
       if (drawCourse!=null) {
@@ -155,6 +155,7 @@ namespace Orienteering.GUI {
       Gtk.TreeIter iter;
       CourseListStore.GetIter(out iter, new Gtk.TreePath(args.Path));
       Compet.Course course = (Compet.Course)CourseListStore.GetValue(iter, 0);
+      if (drawCourse==course.Name) drawCourse = args.NewText;
       course.Name = args.NewText;
       course.Save(db.data);
     }

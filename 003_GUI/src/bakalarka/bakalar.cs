@@ -55,7 +55,7 @@ namespace Orienteering.GUI
 				}
 			}
 			window1.Resize(500,500);
-			window1.ShowAll();Application.Run();
+			window1.ShowAll();Zmena(1);Application.Run();
 		}
 		public static void Main (string[] args)
 		{
@@ -69,7 +69,7 @@ namespace Orienteering.GUI
 		}
 		void Zmena(double pom)
 		{
-			if (comp!=null && comp.DrawStage!=null){
+			if (comp!=null && comp.DrawStage!=null && comp.DrawStage.map!=null){
 				zmena_expose = false;
 				drawingarea1.SetSizeRequest((int)Math.Ceiling(comp.DrawStage.map.Width*Config.Zoom),(int)Math.Ceiling(comp.DrawStage.map.Height*Config.Zoom));
 		    		scrolledwindow1.Hadjustment.Value = ChangeAdjustment(scrolledwindow1.Hadjustment,pom);
@@ -222,6 +222,7 @@ namespace Orienteering.GUI
 				this.comp = new Competition(comp);
 				dataBase = new DataBase(pom);
 				this.comp.DrawStage = this.comp.Stage(1,dataBase);
+				opened_file = null;
 			}catch(Orienteering.Standard.None){
 			}
 		}
@@ -391,7 +392,8 @@ namespace Orienteering.GUI
 		}
 		void OnSaveActivate(object o, EventArgs args)
 		{
-			comp.Save(opened_file,dataBase);
+			if (opened_file==null) OnSaveAsActivate(o,args);
+			else comp.Save(opened_file,dataBase);
 		}
 		void OnExportStartListActivate(object o, EventArgs args)
 		{
