@@ -122,6 +122,7 @@ namespace Orienteering.GUI
 		}
 		void ButtonPressHandler(object obj, ButtonPressEventArgs args)
 		{
+			if (comp==null) return;
 			double x,y;
 			Standard.MapPoint(args.Event.X, args.Event.Y, scrolledwindow1,out x,out y);
 			int code=0;
@@ -214,6 +215,7 @@ namespace Orienteering.GUI
 			try{
 				string name = Standard.Name(window1, "Zadajte názov nových pretekov");
 				int stages = Standard.Code(window1, "Zadajte počet etáp");
+				if (stages<1){Standard.Error("Zlý počet etáp");return;}
 				Orienteering.Competition.DataBase pom = new Orienteering.Competition.DataBase();
 				Orienteering.Competition.Competition comp = new Orienteering.Competition.Competition(name,pom);
 				for (int i=0;i<stages;i++){
@@ -228,6 +230,7 @@ namespace Orienteering.GUI
 		}
 		void OnStageActivate(object o, EventArgs args)
 		{
+			if (comp==null) return;
 			try{
 				int code = Standard.Code(window1, "Zadajte číslo etapy, ktorá sa má zobrazovať");
 				comp.DrawStage = comp.Stage(code,dataBase);
@@ -239,6 +242,7 @@ namespace Orienteering.GUI
 		}
 		void OnCourseActivate(object o, EventArgs args)
 		{
+			if (comp==null) return;
 			Dialog dialog = new Dialog("Trate", window1, DialogFlags.DestroyWithParent);
         		dialog.VBox.Add(comp.DrawStage.Courses(dataBase));
         		dialog.AddButton("OK", ResponseType.Ok);
@@ -254,6 +258,7 @@ namespace Orienteering.GUI
 		}
 		void OnCategoriesActivate(object o, EventArgs args)
 		{
+			if (comp==null) return;
 			Dialog dialog = new Dialog("Kategórie", window1, DialogFlags.DestroyWithParent);
         		dialog.VBox.Add(comp.DrawStage.Categories(dataBase));
         		dialog.AddButton("OK", ResponseType.Ok);
@@ -266,6 +271,7 @@ namespace Orienteering.GUI
 		}
 		void OnRunnersActivate(object o, EventArgs args)
 		{
+			if (comp==null) return;
 			Dialog dialog = new Dialog("Pretekari", window1, DialogFlags.DestroyWithParent);
         		dialog.VBox.Add(comp.Runners(dataBase));
         		dialog.AddButton("OK", ResponseType.Ok);
@@ -279,6 +285,7 @@ namespace Orienteering.GUI
 		}
 		void OnDrawTimesActivate(object o, EventArgs args)
 		{
+			if (comp==null) return;
 			foreach (Orienteering.Competition.Category c in comp.DrawStage.data.Categories(dataBase.data)){
 				c.DrawTimes(dataBase.data);
 			}
@@ -286,6 +293,7 @@ namespace Orienteering.GUI
 		}
 		void OnAddCourseActivate(object o, EventArgs args)
 		{
+			if (comp==null) return;
 			string name = null;
 			try{
 				name = Standard.Name(window1, "Zadajte názov novej trate");
@@ -345,6 +353,7 @@ namespace Orienteering.GUI
 				dialog.Resize(400,600);
 				TreeIter iter;
 		 		if (dialog.Run() == (int) ResponseType.Ok){
+				    try{
 					course.AddObject(comp.DrawStage.data.Start(Convert.ToInt32(comboStart.ActiveText),dataBase.data));
 					if (ObjectListStore.GetIterFirst(out iter)){
 						do{
@@ -353,6 +362,9 @@ namespace Orienteering.GUI
 					}
 					course.AddObject(comp.DrawStage.data.Finish(Convert.ToInt32(comboFinish.ActiveText),dataBase.data));
 					course.Save(dataBase.data);
+				    }catch(Orienteering.Standard.DoesntExist){
+					Standard.Error("Vyberte štart a cieľ");
+				    }
 		      		}
 		      		dialog.Destroy();
 			}
@@ -381,6 +393,7 @@ namespace Orienteering.GUI
 		}
 		void OnSaveAsActivate(object o, EventArgs args)
 		{
+			if (comp==null) return;
 			FileChooserDialog chooser = new FileChooserDialog (Catalog.GetString ("Save File As"), window1, FileChooserAction.Save, Gtk.Stock.Cancel, ResponseType.Cancel, Gtk.Stock.Save, ResponseType.Accept);
 			ResponseType response = (ResponseType) chooser.Run ();
 			chooser.Hide ();
@@ -392,11 +405,13 @@ namespace Orienteering.GUI
 		}
 		void OnSaveActivate(object o, EventArgs args)
 		{
+			if (comp==null) return;
 			if (opened_file==null) OnSaveAsActivate(o,args);
 			else comp.Save(opened_file,dataBase);
 		}
 		void OnExportStartListActivate(object o, EventArgs args)
 		{
+			if (comp==null) return;
 			FileChooserDialog chooser = new FileChooserDialog (Catalog.GetString ("Export Startlist"), window1, FileChooserAction.Save, Gtk.Stock.Cancel, ResponseType.Cancel, Gtk.Stock.Save, ResponseType.Accept);
 			ResponseType response = (ResponseType) chooser.Run ();
 			chooser.Hide ();
@@ -407,6 +422,7 @@ namespace Orienteering.GUI
 		}
 		void OnExportResultsActivate(object o, EventArgs args)
 		{
+			if (comp==null) return;
 			FileChooserDialog chooser = new FileChooserDialog (Catalog.GetString ("Export Startlist"), window1, FileChooserAction.Save, Gtk.Stock.Cancel, ResponseType.Cancel, Gtk.Stock.Save, ResponseType.Accept);
 			ResponseType response = (ResponseType) chooser.Run ();
 			chooser.Hide ();
@@ -417,6 +433,7 @@ namespace Orienteering.GUI
 		}
 		void OnMapChangeActivate(object o, EventArgs args)
 		{
+			if (comp==null) return;
 			FileChooserDialog chooser = new FileChooserDialog (Catalog.GetString ("Open map"), window1, FileChooserAction.Save, Gtk.Stock.Cancel, ResponseType.Cancel, Gtk.Stock.Ok, ResponseType.Accept);
 			ResponseType response = (ResponseType) chooser.Run ();
 			chooser.Hide ();
@@ -429,6 +446,7 @@ namespace Orienteering.GUI
 		}
 		void OnAddResultActivate(object o, EventArgs args)
 		{
+			if (comp==null) return;
 			Dialog dialog = new Dialog("Pridať výsledok", window1, DialogFlags.DestroyWithParent);
         		dialog.AddButton("OK", ResponseType.Ok);
         		dialog.AddButton("Cancel", ResponseType.Cancel);
@@ -462,13 +480,18 @@ namespace Orienteering.GUI
 			dialog.Modal = true;
         		dialog.ShowAll();
 			if (dialog.Run() == (int) ResponseType.Ok){
+			    try{
 				Orienteering.Competition.Result r = comp.DrawStage.data.Result(name.ActiveText,dataBase.data);
 				if (resType.Active==0){r.ResultType = Orienteering.Standard.ResultType.Disq;}
 				if (resType.Active==1){
+					r.Finish = comp.DrawStage.data.StartTime.AddMinutes(Standard.String2Int32(((Entry)res[1]).Text)).AddSeconds(Standard.String2Int32(((Entry)res[2]).Text));
 					r.ResultType = Orienteering.Standard.ResultType.Ok;
-					r.Finish = comp.DrawStage.data.StartTime.AddMinutes(Convert.ToInt32(((Entry)res[1]).Text)).AddSeconds(Convert.ToInt32(((Entry)res[2]).Text));
 				}
 				r.Save(dataBase.data);
+			    } catch(Orienteering.Standard.DoesntExist){
+				Standard.Error("Vyberte pretekára");
+			    } catch{
+			    }
       			}
       			dialog.Destroy();
 		}
@@ -499,9 +522,10 @@ namespace Orienteering.GUI
 			chooser.Hide ();
 			if(success){
 				try{
-                        	        dataBase = new DataBase();
-				    comp = Competition.Open(name,dataBase);
-				    comp.DrawStage = comp.Stage(1,dataBase);
+                        	        DataBase db = new DataBase();
+				    Competition opened = Competition.Open(name,db);
+				    opened.DrawStage = opened.Stage(1,db);
+				    comp = opened; dataBase = db;
 				    opened_file = name;
     				    Zmena(1);
     				    OnExposed(null,null);
