@@ -377,7 +377,7 @@ namespace Orienteering.GUI
 			if (path!=null){
 				TreeIter iter;
 				ControlListStore.GetIter(out iter,path);
-				ObjectListStore.AppendValues(((string)ControlListStore.GetValue(iter,0)));
+				ObjectListStore.AppendValues(ControlListStore.GetValue(iter,0));
 			}
 		}
 		void OnDelControl(object o, EventArgs args)
@@ -506,15 +506,15 @@ namespace Orienteering.GUI
 			while (!done){
 				int response = chooser.Run ();
 				switch (response){
-				case -3://Accept
+				case (int)ResponseType.Accept:
 					name = chooser.Filename;
 					if (File.Exists(name)){
 						success=true;
 						done = true;
 					}
 					break;
-				case -6://Cancel
-				case -4://DeleteEvent
+				case (int)ResponseType.Cancel:
+				case (int)ResponseType.DeleteEvent:
 					done = true;
 					break;
 				}

@@ -237,25 +237,24 @@ namespace Orienteering.GUI {
             }   
 
             private void RenderStageNum(TreeViewColumn column, CellRenderer cell, TreeModel model, TreeIter iter) {
-                CategoryStage cs =(CategoryStage) (object) model.GetValue(iter,0);
+                CategoryStage cs =(CategoryStage) model.GetValue(iter,0);
                 (cell as Gtk.CellRendererText).Text = (cs.Stage.Number).ToString();
             }
 
             private void RenderStage(TreeViewColumn column, CellRenderer cell, TreeModel model, TreeIter iter) {
-                CategoryStage cs =(CategoryStage) (object) model.GetValue(iter,0);
+                CategoryStage cs =(CategoryStage) model.GetValue(iter,0);
                 (cell as Gtk.CellRendererToggle).Active = (cs.ActiveStage);
             }
 
             private void EditStage(object o, ToggledArgs args){
-                bool stage = true;
                 TreeIter iter;
                 StageListStore.GetIter(out iter, new TreePath(args.Path));
-                CategoryStage cs = (CategoryStage)(object) StageListStore.GetValue(iter,0);
-                cs.ActiveStage ^= stage;
+                CategoryStage cs = (CategoryStage) StageListStore.GetValue(iter,0);
+                cs.ActiveStage ^= true;
             }
 
             private void RenderCategory(TreeViewColumn column, CellRenderer cell, TreeModel model, TreeIter iter){
-                CategoryStage cs = (CategoryStage)(object) StageListStore.GetValue(iter,0);
+                CategoryStage cs = (CategoryStage) StageListStore.GetValue(iter,0);
                 (cell as Gtk.CellRendererCombo).Model = categories[cs.Stage.Number];
                 if (cs.Category != null){
                     (cell as Gtk.CellRendererCombo).Text = cs.Category.Name;
@@ -267,7 +266,7 @@ namespace Orienteering.GUI {
             private void EditCategory(object o, EditedArgs args){
                 TreeIter iter;
                 StageListStore.GetIter(out iter, new TreePath(args.Path));
-                CategoryStage cs = (CategoryStage)  (object) StageListStore.GetValue(iter,0);
+                CategoryStage cs = (CategoryStage) StageListStore.GetValue(iter,0);
                 cs.Category = cs.Stage.Category(args.NewText, competition.db.data);
             }
 
