@@ -138,27 +138,27 @@ namespace Orienteering.Competition
 		public System.Xml.XmlNode Xml(System.Xml.XmlDocument xml)
 		{
 			System.Xml.XmlNode xmlNode = xml.CreateNode("element", "category", "");
-			System.Xml.XmlAttribute xmlAttribute = (System.Xml.XmlAttribute)xml.CreateNode("attribute", "name", "");
-			xmlAttribute.Value = Name;
-			xmlNode.Attributes.Append(xmlAttribute);
-			System.Xml.XmlAttribute xmlAttribute2 = (System.Xml.XmlAttribute)xml.CreateNode("attribute", "firstTime", "");
-			xmlAttribute2.Value = FirstTime.ToString();
-			xmlNode.Attributes.Append(xmlAttribute2);
-			System.Xml.XmlAttribute xmlAttribute3 = (System.Xml.XmlAttribute)xml.CreateNode("attribute", "interval", "");
-			xmlAttribute3.Value = Interval.ToString();
-			xmlNode.Attributes.Append(xmlAttribute3);
+			System.Xml.XmlAttribute name = (System.Xml.XmlAttribute)xml.CreateNode("attribute", "name", "");
+			name.Value = Name;
+			xmlNode.Attributes.Append(name);
+			System.Xml.XmlAttribute firstTime = (System.Xml.XmlAttribute)xml.CreateNode("attribute", "firstTime", "");
+			firstTime.Value = FirstTime.ToString();
+			xmlNode.Attributes.Append(firstTime);
+			System.Xml.XmlAttribute interval = (System.Xml.XmlAttribute)xml.CreateNode("attribute", "interval", "");
+			interval.Value = Interval.ToString();
+			xmlNode.Attributes.Append(interval);
 			return xmlNode;
 		}
 
 		public System.Xml.XmlNode StartList(System.Xml.XmlDocument xml, DataBase dataBase)
 		{
 			System.Xml.XmlNode xmlNode = xml.CreateNode("element", "tr", "");
-			System.Xml.XmlNode xmlNode2 = xml.CreateNode("element", "th", "");
-			xmlNode2.InnerText = Name;
-			xmlNode.AppendChild(xmlNode2);
+			System.Xml.XmlNode header = xml.CreateNode("element", "th", "");
+			header.InnerText = Name;
+			xmlNode.AppendChild(header);
 			System.Xml.XmlAttribute xmlAttribute = (System.Xml.XmlAttribute)xml.CreateNode("attribute", "colspan", "");
 			xmlAttribute.Value = "3";
-			xmlNode2.Attributes.Append(xmlAttribute);
+			header.Attributes.Append(xmlAttribute);
 			System.Collections.Generic.List<StartComp> list = new System.Collections.Generic.List<StartComp>();
 			foreach (Result item in Results(dataBase))
 			{
@@ -175,12 +175,12 @@ namespace Orienteering.Competition
 		public System.Xml.XmlNode Results(System.Xml.XmlDocument xml, DataBase dataBase)
 		{
 			System.Xml.XmlNode xmlNode = xml.CreateNode("element", "tr", "");
-			System.Xml.XmlNode xmlNode2 = xml.CreateNode("element", "th", "");
-			xmlNode2.InnerText = Name;
-			xmlNode.AppendChild(xmlNode2);
+			System.Xml.XmlNode header = xml.CreateNode("element", "th", "");
+			header.InnerText = Name;
+			xmlNode.AppendChild(header);
 			System.Xml.XmlAttribute xmlAttribute = (System.Xml.XmlAttribute)xml.CreateNode("attribute", "colspan", "");
 			xmlAttribute.Value = "3";
-			xmlNode2.Attributes.Append(xmlAttribute);
+			header.Attributes.Append(xmlAttribute);
 			System.Collections.Generic.List<FinishComp> list = new System.Collections.Generic.List<FinishComp>();
 			foreach (Result item in Results(dataBase))
 			{
@@ -194,11 +194,11 @@ namespace Orienteering.Competition
 			{
 				xmlNode.AppendChild(list[i].Result.ResultXml(xml, i + 1));
 			}
-			foreach (Result item2 in Results(dataBase))
+			foreach (Result item in Results(dataBase))
 			{
-				if (item2.ResultType == Orienteering.Standard.ResultType.Disq)
+				if (item.ResultType == Orienteering.Standard.ResultType.Disq)
 				{
-					xmlNode.AppendChild(item2.ResultXml(xml, -1));
+					xmlNode.AppendChild(item.ResultXml(xml, -1));
 				}
 			}
 			return xmlNode;

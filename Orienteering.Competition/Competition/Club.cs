@@ -119,15 +119,15 @@ namespace Orienteering.Competition
 		public System.Xml.XmlNode Xml(System.Xml.XmlDocument xml, DataBase dataBase)
 		{
 			System.Xml.XmlNode xmlNode = xml.CreateNode("element", "club", "");
-			System.Xml.XmlAttribute xmlAttribute = (System.Xml.XmlAttribute)xml.CreateNode("attribute", "name", "");
-			xmlAttribute.Value = Name.ToString();
-			xmlNode.Attributes.Append(xmlAttribute);
-			System.Xml.XmlAttribute xmlAttribute2 = (System.Xml.XmlAttribute)xml.CreateNode("attribute", "abbreviation", "");
-			xmlAttribute2.Value = Abbreviation;
-			xmlNode.Attributes.Append(xmlAttribute2);
-			System.Xml.XmlAttribute xmlAttribute3 = (System.Xml.XmlAttribute)xml.CreateNode("attribute", "country", "");
-			xmlAttribute3.Value = Country;
-			xmlNode.Attributes.Append(xmlAttribute3);
+			System.Xml.XmlAttribute name = (System.Xml.XmlAttribute)xml.CreateNode("attribute", "name", "");
+			name.Value = Name.ToString();
+			xmlNode.Attributes.Append(name);
+			System.Xml.XmlAttribute abbreviation = (System.Xml.XmlAttribute)xml.CreateNode("attribute", "abbreviation", "");
+			abbreviation.Value = Abbreviation;
+			xmlNode.Attributes.Append(abbreviation);
+			System.Xml.XmlAttribute country = (System.Xml.XmlAttribute)xml.CreateNode("attribute", "country", "");
+			country.Value = Country;
+			xmlNode.Attributes.Append(country);
 			foreach (Runner item in Runners(dataBase))
 			{
 				xmlNode.AppendChild(item.Xml(xml, dataBase));

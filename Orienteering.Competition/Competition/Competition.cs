@@ -102,9 +102,9 @@ namespace Orienteering.Competition
 			{
 				xmlNode.AppendChild(item.Xml(xmlDocument, dataBase));
 			}
-			foreach (Club item2 in Clubs(dataBase))
+			foreach (Club item in Clubs(dataBase))
 			{
-				xmlNode.AppendChild(item2.Xml(xmlDocument, dataBase));
+				xmlNode.AppendChild(item.Xml(xmlDocument, dataBase));
 			}
 			xmlDocument.AppendChild(xmlNode);
 			System.IO.MemoryStream memoryStream = new System.IO.MemoryStream();
@@ -121,8 +121,8 @@ namespace Orienteering.Competition
 			memoryStream.Seek(0L, System.IO.SeekOrigin.Begin);
 			memoryStream.Read(buffer, 0, (int)memoryStream.Length);
 			memoryStream.Close();
-			System.IO.MemoryStream memoryStream2 = new System.IO.MemoryStream();
-			System.IO.Compression.GZipStream gZipStream = new System.IO.Compression.GZipStream(memoryStream2, System.IO.Compression.CompressionMode.Compress, leaveOpen: true);
+			System.IO.MemoryStream compressedStream = new System.IO.MemoryStream();
+			System.IO.Compression.GZipStream gZipStream = new System.IO.Compression.GZipStream(compressedStream, System.IO.Compression.CompressionMode.Compress, leaveOpen: true);
 			gZipStream.Write(buffer, 0, buffer.Length);
 			gZipStream.Close();
 			if (System.IO.File.Exists(path))
@@ -130,9 +130,9 @@ namespace Orienteering.Competition
 				System.IO.File.Delete(path);
 			}
 			System.IO.FileStream fileStream = System.IO.File.Create(path);
-			buffer = new byte[(int)memoryStream2.Length];
-			memoryStream2.Seek(0L, System.IO.SeekOrigin.Begin);
-			memoryStream2.Read(buffer, 0, (int)memoryStream2.Length);
+			buffer = new byte[(int)compressedStream.Length];
+			compressedStream.Seek(0L, System.IO.SeekOrigin.Begin);
+			compressedStream.Read(buffer, 0, (int)compressedStream.Length);
 			fileStream.Write(buffer, 0, buffer.Length);
 			fileStream.Close();
 		}

@@ -57,11 +57,11 @@ namespace Orienteering.Competition
 			{
 				Save(dataBase);
 			}
-			foreach (System.Xml.XmlNode item2 in list)
+			foreach (System.Xml.XmlNode item in list)
 			{
-				if (item2.Name == "category")
+				if (item.Name == "category")
 				{
-					new Category(item2, this, dataBase);
+					new Category(item, this, dataBase);
 				}
 			}
 		}
@@ -169,9 +169,9 @@ namespace Orienteering.Competition
 			System.Xml.XmlAttribute xmlAttribute = (System.Xml.XmlAttribute)xml.CreateNode("attribute", "name", "");
 			xmlAttribute.Value = Name;
 			xmlNode.Attributes.Append(xmlAttribute);
-			foreach (Object @object in Objects)
+			foreach (Object obj in Objects)
 			{
-				xmlNode.AppendChild(@object.XmlRef(xml));
+				xmlNode.AppendChild(obj.XmlRef(xml));
 			}
 			foreach (Category item in Categories(dataBase))
 			{

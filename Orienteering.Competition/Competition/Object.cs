@@ -77,12 +77,12 @@ namespace Orienteering.Competition
 		public System.Xml.XmlNode Xml(System.Xml.XmlDocument xml)
 		{
 			System.Xml.XmlNode xmlNode = XmlRef(xml);
-			System.Xml.XmlAttribute xmlAttribute = (System.Xml.XmlAttribute)xml.CreateNode("attribute", "X", "");
-			xmlAttribute.Value = X.ToString();
-			xmlNode.Attributes.Append(xmlAttribute);
-			System.Xml.XmlAttribute xmlAttribute2 = (System.Xml.XmlAttribute)xml.CreateNode("attribute", "Y", "");
-			xmlAttribute2.Value = Y.ToString();
-			xmlNode.Attributes.Append(xmlAttribute2);
+			System.Xml.XmlAttribute x = (System.Xml.XmlAttribute)xml.CreateNode("attribute", "X", "");
+			x.Value = X.ToString();
+			xmlNode.Attributes.Append(x);
+			System.Xml.XmlAttribute y = (System.Xml.XmlAttribute)xml.CreateNode("attribute", "Y", "");
+			y.Value = Y.ToString();
+			xmlNode.Attributes.Append(y);
 			return xmlNode;
 		}
 
