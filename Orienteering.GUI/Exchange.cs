@@ -97,8 +97,8 @@ namespace Orienteering.GUI {
     public Gtk.ComboBox Finishes(DataBase dataBase) {
       Gtk.ComboBox comb = Gtk.ComboBox.NewText();
       List<Compet.Finish> finishes = data.Finishes(dataBase.data);
-      foreach (Compet.Finish start in finishes) 
-        comb.AppendText(start.Number.ToString());
+      foreach (Compet.Finish finish in finishes) 
+        comb.AppendText(finish.Number.ToString());
       return comb;      
     }
 
@@ -209,16 +209,16 @@ namespace Orienteering.GUI {
       Gtk.ScrolledWindow scrollTree = new Gtk.ScrolledWindow();
       scrollTree.Add(view);
 
-      Gtk.HBox droves = new Gtk.HBox();
+      Gtk.HBox buttons = new Gtk.HBox();
       Gtk.Button add = new Gtk.Button("Pridať kategóriu");
       Gtk.Button rem = new Gtk.Button("Zmazať kategóriu");
       add.Clicked += new EventHandler(AddCategory);
       rem.Clicked += new EventHandler(RemoveCategory);
-      droves.Add(add);
-      droves.Add(rem);
+      buttons.Add(add);
+      buttons.Add(rem);
 
       Gtk.VBox rv = new Gtk.VBox();
-      rv.PackStart(droves, false, false, 2);
+      rv.PackStart(buttons, false, false, 2);
       rv.PackStart(scrollTree, true, true, 2);
       
       return rv;
@@ -334,19 +334,19 @@ namespace Orienteering.GUI {
     }
 
     static string Dialog(Gtk.Window win, string title) {
-      Gtk.Dialog ent = new Gtk.Dialog(title,win,Gtk.DialogFlags.DestroyWithParent);
-      ent.AddButton("OK",Gtk.ResponseType.Ok);
-      ent.AddButton("Cancel",Gtk.ResponseType.Cancel);
-      ent.VBox.Add(new Gtk.Label(title));
+      Gtk.Dialog dialog = new Gtk.Dialog(title,win,Gtk.DialogFlags.DestroyWithParent);
+      dialog.AddButton("OK",Gtk.ResponseType.Ok);
+      dialog.AddButton("Cancel",Gtk.ResponseType.Cancel);
+      dialog.VBox.Add(new Gtk.Label(title));
       Gtk.Entry text = new Gtk.Entry();
-      ent.VBox.Add(text);
-      ent.ShowAll();
-      if (ent.Run()==(int)Gtk.ResponseType.Ok) {
+      dialog.VBox.Add(text);
+      dialog.ShowAll();
+      if (dialog.Run()==(int)Gtk.ResponseType.Ok) {
         string rv = text.Text;
-        ent.Destroy();
+        dialog.Destroy();
         return rv;
       } else {
-        ent.Destroy();
+        dialog.Destroy();
         throw new Orienteering.Standard.None();
       }
     }

@@ -97,9 +97,9 @@ namespace Orienteering.Competition
             name.Value = Name;
             runner.Attributes.Append(name);
 
-            XmlAttribute RegNumber = (XmlAttribute)xml.CreateNode(XmlNodeType.Attribute, "regNumber", "");
-            RegNumber.Value = this.RegNumber.ToString();
-            runner.Attributes.Append(RegNumber);
+            XmlAttribute regNumber = (XmlAttribute)xml.CreateNode(XmlNodeType.Attribute, "regNumber", "");
+            regNumber.Value = RegNumber.ToString();
+            runner.Attributes.Append(regNumber);
 
             foreach (Result result in Results(dataBase))
                 runner.AppendChild(result.Xml(xml));

@@ -168,16 +168,16 @@ namespace Orienteering.Competition
         public List<Finish> Finishes(DataBase dataBase)
         {
             List<Finish> results = new List<Finish>();
-            foreach (Data.Finish start in data.Finishes(dataBase.data))
-                results.Add(new Finish(start));
+            foreach (Data.Finish finish in data.Finishes(dataBase.data))
+                results.Add(new Finish(finish));
             return results;
         }
 
         public List<Control> Controls(DataBase dataBase)
         {
             List<Control> results = new List<Control>();
-            foreach (Data.Control start in data.Controls(dataBase.data))
-                results.Add(new Control(start));
+            foreach (Data.Control control in data.Controls(dataBase.data))
+                results.Add(new Control(control));
             return results;
         }
 
